@@ -792,8 +792,8 @@ namespace lib_r
 			s1 = s1.Replace("&quot;", "\"");
 			s1 = s1.Replace("&lt;", "<");
 			s1 = s1.Replace("&gt;", ">");
-			s1 = s1.Replace("&#xA", "\n");
-			s1 = s1.Replace("&#xD", "\r");
+			s1 = s1.Replace("&#xA;", "\n");
+			s1 = s1.Replace("&#xD;", "\r");
 			return s1;
 		} // xml_decode
 		  //*********************************************
@@ -803,8 +803,8 @@ namespace lib_r
 			sb = sb.Replace("&quot;", "\"");
 			sb = sb.Replace("&lt;", "<");
 			sb = sb.Replace("&gt;", ">");
-			sb = sb.Replace("&#xA", "\n");
-			sb = sb.Replace("&#xD", "\r");
+			sb = sb.Replace("&#xA;", "\n");
+			sb = sb.Replace("&#xD;", "\r");
 			return sb;
 		} // xml_decode
 		  //*********************************************
@@ -879,29 +879,27 @@ namespace lib_r
 
             if (tipo == 'X') { // no saco los enter ni <> ni tabs es xml
 			} else { //normal
-				for (i = 0; i < s.Length; i++) {
-					switch (s[i]) {
+				for (i = 0; i < sb.Length; i++) {
+					switch (sb[i]) {
 						case '\t':
-							sb.Append(' ');
+							sb[i] = ' ';
 							break;
 						case '\n':
-							sb.Append(' ');
+							sb[i] = ' ';
 							break;
 						case '\r':
-							sb.Append(' ');
+							sb[i] = ' ';
 							break;
 						case '|': // en vez de pipe = !
-							sb.Append('!');
+							sb[i] = '!';
 							break;
 						case (char)0x0B: // vertical tab
-							break;
 						case (char)0x0C: // form feed
-							break;
 						case (char)3: // end of txt
 						case (char)4: // fin trans
 						case (char)5: // enquery
 						case (char)7: // BEL
-
+							sb.Remove(i--, 1);
 							break;
 						default:
 							break;
@@ -947,28 +945,27 @@ namespace lib_r
 			s = Regex.Replace(s, @" +", " ");
 
 			StringBuilder sb = new StringBuilder(s);
-			for (i = 0; i < s.Length; i++) {
-				switch (s[i]) {
+			for (i = 0; i < sb.Length; i++) {
+				switch (sb[i]) {
 					case '\t':
-						sb.Append(' ');
+						sb[i] = ' ';
 						break;
 					case '\n':
-						sb.Append(' ');
+						sb[i] = ' ';
 						break;
 					case '\r':
-						sb.Append(' ');
+						sb[i] = ' ';
 						break;
 					case '|': // en vez de pipe = !
-						sb.Append('!');
+						sb[i] = '!';
 						break;
 					case (char)0x0B: // vertical tab
-						break;
 					case (char)0x0C: // form feed
-						break;
 					case (char)3: // end of txt
 					case (char)4: // fin trans
 					case (char)5: // enquery
 					case (char)7: // BEL
+						sb.Remove(i--, 1);
 						break;
 					default:
 						break;
