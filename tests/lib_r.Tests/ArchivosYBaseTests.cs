@@ -10,7 +10,7 @@ using Xunit;
 namespace lib_r.Tests
 {
 	// Trabajos 1 a 6: archivos, log diario y base de datos efact_log (EFACT_DB de tests/run)
-	public partial class CfdiUtilTests
+	public partial class CfdiUtilTests : IDisposable
 	{
 		private readonly string dir = Directory.CreateTempSubdirectory("lib_r").FullName;
 		private static readonly string con_str = Environment.GetEnvironmentVariable("EFACT_DB");
@@ -18,6 +18,10 @@ namespace lib_r.Tests
 		public CfdiUtilTests() {
 			AppConfig.disco = dir;
 		} // CfdiUtilTests
+		//=================================================================
+		public void Dispose() {
+			Directory.Delete(dir, true);
+		} // Dispose
 		//=================================================================
 		private string log_hoy(string tipo) {
 			string hoy = DateTime.Now.ToString("yyyy-MM-dd");
