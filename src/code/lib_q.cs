@@ -43,11 +43,9 @@ namespace lib_q
 		} // editf
 		//=================================================================
 		public static int char_to_num(string s) { // -1 si algun char no es digito
+			if (s != "" && !es_num(s)) return -1;
 			int ret = 0;
-			foreach (char c in s) {
-				if (c < '0' || c > '9') return -1;
-				ret = ret * 10 + (c - '0');
-			}
+			foreach (char c in s) ret = ret * 10 + (c - '0');
 			return ret;
 		} // char_to_num
 		//=================================================================
