@@ -644,13 +644,12 @@ namespace lib_r
 		public static int gen_l = 1;
 		public static string gen_pwd(string user_cve, string user_nom) {
 			if (user_cve == "" || user_nom == "") return "";
-			byte[] rnd = new byte[1];
+			byte[] rnd = new byte[7]; // un digito al azar por posicion
 			using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
 				rng.GetBytes(rnd);
 			}
 			int sec = rnd[0] % 10;
-			gen_l++;
-			if (gen_l > 9) gen_l = 0;
+			gen_l = rnd[1] % 10;
 			int i = gen_l;
 			int s = sec;
 			string p1 = "abcdefghij";
@@ -691,13 +690,13 @@ namespace lib_r
 
 			sb.Append(o1);
 			sb.Append(o3);
-			sb.Append(p1[s]);
+			sb.Append(p1[rnd[2] % 10]);
 			sb.Append(o2);
-			sb.Append(p4[s]);
+			sb.Append(p4[rnd[3] % 10]);
 			sb.Append(user_cve[0]);
-			sb.Append(p3[s]);
-			sb.Append(p5[s]);
-			j = s + 1;
+			sb.Append(p3[rnd[4] % 10]);
+			sb.Append(p5[rnd[5] % 10]);
+			j = rnd[6] % 10;
 			if (j > 9) j = 0;
 			sb.Append(p5[j]);
 			return sb.ToString();

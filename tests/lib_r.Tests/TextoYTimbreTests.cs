@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using lib_r;
@@ -136,7 +137,9 @@ namespace lib_r.Tests
 			string pwd = CfdiUtil.gen_pwd("juan", "Juan Perez");
 			Assert.Equal(9, pwd.Length);
 			Assert.Equal('j', pwd[5]);
-			Assert.Equal(pwd[2] - 'a', pwd[4] - '0');
+			HashSet<string> vistos = new HashSet<string>();
+			for (int n = 0; n < 200; n++) vistos.Add(CfdiUtil.gen_pwd("juan", "Juan Perez"));
+			Assert.True(vistos.Count > 150, "solo " + vistos.Count + " distintos");
 			Assert.Equal("", CfdiUtil.gen_pwd("", "Juan"));
 		} // genera_password
 		//=================================================================
