@@ -697,7 +697,6 @@ namespace lib_r
 			sb.Append(p3[rnd[4] % 10]);
 			sb.Append(p5[rnd[5] % 10]);
 			j = rnd[6] % 10;
-			if (j > 9) j = 0;
 			sb.Append(p5[j]);
 			return sb.ToString();
 		} // gen_pwd
