@@ -64,17 +64,17 @@ namespace lib_r
 		} // lee_archivo
 		//==================================================
 		public static byte[] file_bytes(string archivo) { //lee el archivo y regresa en un buffer de memoria
-			byte[] gatsStreams;
+			byte[] buf;
 			try {
 				FileStream inStream = File.Open(archivo, FileMode.Open, FileAccess.Read, FileShare.Read);
-				gatsStreams = new byte[inStream.Length];
-				inStream.Read(gatsStreams, 0, (int)inStream.Length);
+				buf = new byte[inStream.Length];
+				inStream.Read(buf, 0, (int)inStream.Length);
 				inStream.Close();
 			}
 			catch (Exception) {
 				return null;
 			}
-			return gatsStreams;
+			return buf;
 		} // lee_archivo
 		//====================================================
 		public static string saveFile3(string dir, string fch, string rfc, string uuid, string buf) { //Guarda archivo en dir/fch/rfc/Uuid.xml
