@@ -724,9 +724,7 @@ namespace lib_r
         } // Base64UrlToUuid
                             //======================================================
 		public static bool es_str_base64(string s_in) {
-			char c;
-			foreach (char c_loopVariable in s_in) {
-				c = c_loopVariable;
+			foreach (char c in s_in) {
 				if (c >= 'A' && c <= 'Z') continue;
 				if (c >= 'a' && c <= 'z') continue;
 				if (c >= '0' && c <= '9') continue;
@@ -747,8 +745,8 @@ namespace lib_r
 		} // cambia_char_malo
 		  //==============================================
 		public static bool char_malo(string s) {
-			foreach (char s_loopVariable in s) {
-				switch (s_loopVariable) {
+			foreach (char c in s) {
+				switch (c) {
 					case '`':
 					case '‘':
 						return true;
@@ -1137,9 +1135,7 @@ namespace lib_r
 			if (s[0] == '.') return false;
 			int cuantos = 0;
 			int j3;
-			char c;
-			foreach (char s_loopVariable in s) {
-				c = s_loopVariable;
+			foreach (char c in s) {
 				if (c == '@') {
 					cuantos++;
 					continue;
