@@ -998,12 +998,11 @@ namespace lib_r
 		public static string SelectXmlNodeValue(string nodo1, XmlDocument xml1, XmlNamespaceManager nsmgr) {
 			try {
 				if (xml1.SelectSingleNode(nodo1, nsmgr) == null) return "";
-				string ss = xml1.SelectSingleNode(nodo1, nsmgr).Value.ToString();
+				string ss = xml1.SelectSingleNode(nodo1, nsmgr).Value;
 				ss = xml_decode(ss);
 				return ss;
 			} catch (Exception ex) {
-				string mensaxx = ex.Message;
-				throw (new XMLExcep(mensaxx));
+				throw new XMLExcep(ex.Message);
 			}
 		} // SelectXmlNodeValue
 		  //==================================================================
@@ -1015,8 +1014,7 @@ namespace lib_r
 				return ss;
 
 			} catch (Exception ex) {
-				string mensaxx = ex.Message;
-				throw (new XMLExcep(mensaxx));
+				throw new XMLExcep(ex.Message);
 			}
 		} // GetXmlAttributeValue
 		//===============================================
