@@ -1188,9 +1188,8 @@ namespace lib_r
 		  //===========================================
 		public static bool valida_expReg(string ex1, string val) {
 			try {
-				Regex uno2 = new Regex("^" + ex1 + "$");
-				Match uno3 = uno2.Match(val);
-				if (uno3.Success) return true;
+				Regex exp_reg = new Regex("^" + ex1 + "$");
+				if (exp_reg.Match(val).Success) return true;
 			} catch (Exception) { }
 			return false;
 		} // valida_expReg
