@@ -461,9 +461,8 @@ namespace lib_r
 		} // valida_redondeo
 		//============================================
 		public static bool valida_redondeo_sat(decimal cant, int dec_cant, decimal valUnit, int dec_vu, decimal importe, int dec_moneda) {
-			decimal new1 = 0;
-			decimal new2 = 0;
-			return valida_redondeo_sat(cant, dec_cant, valUnit, dec_vu, importe, dec_moneda, out new1, out new2);
+			decimal limInf, limSup;
+			return valida_redondeo_sat(cant, dec_cant, valUnit, dec_vu, importe, dec_moneda, out limInf, out limSup);
 		} // valida_redondeo_sat
 		  //======================================================
 		public static bool valida_redondeo_sat(decimal cant, int dec_cant, decimal valUnit, int dec_vu, decimal importe, int dec_moneda, out decimal limInf, out decimal limSup) {
@@ -545,14 +544,14 @@ namespace lib_r
 		  //==========================================
 		public static string email2(SqlSession e2, string[] quien, string subject, string body,
                                     byte[] buf1, string arch1, byte[] buf2, string arch2) {
-			string xx = "";
-			return email2(e2, quien, "soporte@facturas.example", subject, body, buf1, arch1, buf2, arch2, out xx);
+			string id;
+			return email2(e2, quien, "soporte@facturas.example", subject, body, buf1, arch1, buf2, arch2, out id);
 		} // email2-sin from1 default soporte@
 		  //==========================================
 		public static string email2(SqlSession e2, string[] quien, string from1, string subject, string body,
                                     byte[] buf1, string arch1, byte[] buf2, string arch2) {
-			string xx = "";
-			return email2(e2, quien, from1, subject, body, buf1, arch1, buf2, arch2, out xx);
+			string id;
+			return email2(e2, quien, from1, subject, body, buf1, arch1, buf2, arch2, out id);
 		} // email2
 		  //==========================================
 		public static string email2(SqlSession e2, string[] quien, string from1, string subject, string body,
