@@ -1347,14 +1347,14 @@ namespace lib_r
 				xml2.PreserveWhitespace = true;
 				xml2.LoadXml(xml1);
 				XmlNamespaceManager nsmgr = new XmlNamespaceManager(xml2.NameTable);
-				nsmgr.AddNamespace("cfdi", "http://www.sat.gob.mx/cfd/3");
+				nsmgr.AddNamespace("cfdi", CfdiNamespaceUri);
 				XmlNode compro = xml2.SelectSingleNode("//cfdi:Comprobante/cfdi:Complemento", nsmgr);
 				XmlDocumentFragment xmlFrag = xml2.CreateDocumentFragment();
 				xmlFrag.InnerXml = tim_xml;
 				if (compro != null) {
 					compro.AppendChild(xmlFrag);
 				} else {
-					XmlNode el1 = xml2.CreateNode(XmlNodeType.Element, "cfdi", "Complemento", "http://www.sat.gob.mx/cfd/3");
+					XmlNode el1 = xml2.CreateNode(XmlNodeType.Element, "cfdi", "Complemento", CfdiNamespaceUri);
 					el1.AppendChild(xmlFrag);
 					XmlNode comproRoot = xml2.SelectSingleNode("//cfdi:Comprobante", nsmgr);
 					if (comproRoot != null) {
@@ -1409,7 +1409,7 @@ namespace lib_r
 				xml2.PreserveWhitespace = true;
 				xml2.LoadXml(xml1);
 				XmlNamespaceManager nsmgr = new XmlNamespaceManager(xml2.NameTable);
-				nsmgr.AddNamespace("cfdi", "http://www.sat.gob.mx/cfd/3");
+				nsmgr.AddNamespace("cfdi", CfdiNamespaceUri);
 				nsmgr.AddNamespace("tfd", "http://www.sat.gob.mx/TimbreFiscalDigital");
 				XmlNode compro = xml2.SelectSingleNode("//cfdi:Comprobante/cfdi:Complemento", nsmgr);
 				XmlNodeList coms = compro.SelectNodes("./tfd:TimbreFiscalDigital", nsmgr);
