@@ -647,10 +647,9 @@ namespace lib_r
 			using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
 				rng.GetBytes(rnd);
 			}
-			int sec = rnd[0] % 10;
 			gen_l = rnd[1] % 10;
 			int i = gen_l;
-			int s = sec;
+			int s = rnd[0] % 10;
 			string p1 = "abcdefghij";
 			string p2 = "klmnopqrst";
 			string p3 = "uvwxyzabcd";
