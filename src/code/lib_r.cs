@@ -43,7 +43,7 @@ namespace lib_r
 			string ret;
 			ret = CfdiCommonUtil.byte_str(buf, 0, buf.Length);
 			return ret;
-		} // lee_archivo
+		} // lee_arch
 		//==================================================
 		public static string lee_arch_ut8(string arch) { //Lee un archivo de Texto y lo pone en memoria
 			byte[] buf;
@@ -52,7 +52,7 @@ namespace lib_r
 			string ret;
 			ret = Encoding.UTF8.GetString(buf);
 			return ret;
-		} // lee_archivo
+		} // lee_arch_ut8
 		//==================================================
 		public static string ReadAllText(string arch) { //Lee un archivo de Texto y lo pone en memoria
 			byte[] buf;
@@ -61,7 +61,7 @@ namespace lib_r
 			string ret;
 			ret = Encoding.UTF8.GetString(buf);
 			return ret;
-		} // lee_archivo
+		} // ReadAllText
 		//==================================================
 		public static byte[] file_bytes(string archivo) { //lee el archivo y regresa en un buffer de memoria
 			byte[] buf;
@@ -75,7 +75,7 @@ namespace lib_r
 				return null;
 			}
 			return buf;
-		} // lee_archivo
+		} // file_bytes
 		//====================================================
 		public static string saveFile3(string dir, string fch, string rfc, string uuid, string buf) { //Guarda archivo en dir/fch/rfc/Uuid.xml
 			string path = dir + @"/" + fch; //viene aaaa/mm en fch
@@ -1202,7 +1202,7 @@ namespace lib_r
 			int dig = CLABE_DV(s2);
 			if (dv != dig) return false;
 			return true;
-		} // CLABE
+		} // valida_CLABE
 		  //***************CLABE_DV************************
 		public static int CLABE_DV(string s3) { //regresa DV
 			int[] ar1 = { 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7 };
@@ -1400,7 +1400,7 @@ namespace lib_r
 			}
 		} // add_timbre_reten
 		//============================================
-		//====================tim_nodo================
+		//====================get_nodoTimbre================
 		public static string get_nodoTimbre(string xml1, out string nodo_tim) {
 			nodo_tim = "";
 			try {
@@ -1424,8 +1424,8 @@ namespace lib_r
 			catch (Exception ex) {
 				return "@@@" + ex.ToString();
 			}
-		} // tim_nodo
-		//***************TIMBRE_7*******************
+		} // get_nodoTimbre
+		//***************TIMBRE*******************
 		public static string gen_timbre11(string uuid, DateTime fecha_sat, string rfcPAC, string sello_orig, string serie_sat, string sello_sat, string leyenda1) {
 			if (leyenda1 != "") {
 				if (leyenda1.Contains("|")) return "@@@Leyenda tiene pipe";
@@ -1524,7 +1524,7 @@ namespace lib_r
 			return;
 		} // get_timbre11
 		//================================================
-        //*****************ERROR_7*************************
+        //*****************ERROR*************************
         //************************************************
 		public static string err_sat(string in1) {
 			switch (in1) {
@@ -1601,5 +1601,5 @@ namespace lib_r
 		} // err_sat
         //************************************************
 
-	} // 
+	} // CfdiUtil
 } // fin
